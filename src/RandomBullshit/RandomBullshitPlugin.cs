@@ -24,6 +24,7 @@ namespace RandomBullshit
             Jotunn.Entities.CustomLocalization localization = LocalizationManager.Instance.GetLocalization();
             string pieceName = "$piece_TWMTrainingDummy";
             localization.AddTranslation(ref pieceName, "T.W.M");
+            CommandManager.Instance.AddConsoleCommand(new KillPlayerCommand());
 
             // Cloning the stock target needs its prefab, which exists only once vanilla prefabs
             // are loaded.

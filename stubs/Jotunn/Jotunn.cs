@@ -27,16 +27,15 @@ namespace Jotunn.Entities
 
     public class CustomPiece
     {
+        // No mock references are modelled here, so there is nothing for fixReference to fix.
         public CustomPiece(GameObject piecePrefab, string pieceTable, bool fixReference)
         {
             PiecePrefab = piecePrefab;
             PieceTable = pieceTable;
-            FixReference = fixReference;
         }
 
         public GameObject PiecePrefab { get; }
         public string PieceTable { get; }
-        public bool FixReference { get; }
         public Piece Piece => PiecePrefab.GetComponent<Piece>();
     }
 

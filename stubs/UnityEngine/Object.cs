@@ -125,8 +125,6 @@ namespace UnityEngine
 
         public Transform transform { get; }
 
-        public bool activeSelf => _active;
-
         public bool activeInHierarchy => _active && (transform._parent == null || transform._parent.gameObject.activeInHierarchy);
 
         public void SetActive(bool value)

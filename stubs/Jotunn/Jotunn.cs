@@ -70,9 +70,8 @@ namespace Jotunn.Managers
     {
         public static PieceManager Instance { get; } = new PieceManager();
 
-        private readonly Dictionary<string, List<GameObject>> _pieceTables = new Dictionary<string, List<GameObject>>();
-
-        // The piece joins its table and the game's scene, which can then spawn it by name.
+        // No build menu is shown here, so joining the table is joining the game's scene, which can then
+        // spawn the piece by name.
         public bool AddPiece(CustomPiece customPiece)
         {
             ZNetScene scene = ZNetScene.instance;
@@ -82,12 +81,6 @@ namespace Jotunn.Managers
                 return false;
             }
 
-            if (!_pieceTables.TryGetValue(customPiece.PieceTable, out List<GameObject> table))
-            {
-                _pieceTables[customPiece.PieceTable] = table = new List<GameObject>();
-            }
-
-            table.Add(customPiece.PiecePrefab);
             scene.m_prefabs.Add(customPiece.PiecePrefab);
             scene.m_namedPrefabs[customPiece.PiecePrefab.name] = customPiece.PiecePrefab;
             return true;

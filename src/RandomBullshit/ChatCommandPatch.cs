@@ -24,6 +24,8 @@ namespace RandomBullshit
 				return true;
 
 			string[] args = text.Substring("/kill".Length).Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+			// Returning false skips the original InputText, so the field is cleared here.
+			__instance.m_input.text = string.Empty;
 			command.Run(args, __instance);
 
 			return false;

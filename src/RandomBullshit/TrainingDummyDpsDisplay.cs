@@ -27,9 +27,18 @@ namespace RandomBullshit
         {
             _lastActivityAt = Time.time;
 
-            // Unity may report "Arial.ttf" as unavailable on some runtime versions, while
-            // "LegacyRuntime.ttf" is the built-in font Unity itself recommends for this path.
-            Font font = Resources.GetBuiltinResource<Font>("Arial.ttf");
+            // Unity reports "Arial.ttf" as unavailable on some runtime versions, by null or, on
+            // current ones, by throwing, while "LegacyRuntime.ttf" is the built-in font Unity
+            // itself recommends for this path.
+            Font font = null;
+            try
+            {
+                font = Resources.GetBuiltinResource<Font>("Arial.ttf");
+            }
+            catch (System.ArgumentException)
+            {
+            }
+
             if (font == null)
             {
                 font = Resources.GetBuiltinResource<Font>("LegacyRuntime.ttf");

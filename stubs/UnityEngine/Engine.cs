@@ -32,7 +32,9 @@ namespace UnityEngine
 
     public static class Resources
     {
-        public static T GetBuiltinResource<T>(string path) where T : Object, new() => new T { name = path };
+        // A current engine no longer holds the legacy "Arial.ttf" and throws for it.
+        public static T GetBuiltinResource<T>(string path) where T : Object, new() =>
+            path == "Arial.ttf" ? throw new ArgumentException($"{path} is no longer a built-in resource.") : new T { name = path };
     }
 
     public sealed class TextMesh : Component

@@ -33,7 +33,7 @@ namespace RandomBullshit
 			}
 
 			HitData hit = new HitData();
-			hit.m_damage.m_blunt = 1e+06f;
+			hit.m_damage.m_blunt = 1000000f;
 			matches[0].Damage(hit);
 			context.AddString("Joke-killed " + playerName + ".");
 		}

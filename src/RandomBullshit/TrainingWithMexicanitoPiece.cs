@@ -73,7 +73,7 @@ namespace RandomBullshit
             CustomPiece customPiece = new CustomPiece(prefab, "Hammer", false);
             if (!PieceManager.Instance.AddPiece(customPiece))
             {
-                RandomBullshitPlugin.LogError($"Jötunn could not add TWM to the hammer build menu.");
+                RandomBullshitPlugin.LogError("Jötunn could not add TWM to the hammer build menu.");
                 UnityEngine.Object.Destroy(prefab);
                 return;
             }

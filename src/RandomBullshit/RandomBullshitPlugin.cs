@@ -22,8 +22,7 @@ namespace RandomBullshit
             new Harmony(PluginGuid).PatchAll(typeof(TrainingDummyCharacterDpsPatch).Assembly);
 
             Jotunn.Entities.CustomLocalization localization = LocalizationManager.Instance.GetLocalization();
-            string pieceName = "$piece_TWMTrainingDummy";
-            localization.AddTranslation(ref pieceName, "T.W.M");
+            localization.AddTranslation("$piece_TWMTrainingDummy", "T.W.M");
             CommandManager.Instance.AddConsoleCommand(new KillPlayerCommand());
 
             // Cloning the stock target needs its prefab, which exists only once vanilla prefabs

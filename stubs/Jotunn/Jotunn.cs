@@ -42,7 +42,7 @@ namespace Jotunn.Entities
     public class CustomLocalization
     {
         // The game's words are stored without the leading '$' of a token.
-        public void AddTranslation(ref readonly string key, string value) => Localization.instance.AddWord(key.TrimStart('$'), value);
+        public void AddTranslation(in string key, string value) => Localization.instance.AddWord(key.TrimStart('$'), value);
     }
 }
 

@@ -84,8 +84,7 @@ namespace RandomBullshit
         }
 
         /// <summary>
-        /// The new target's prefab name also starts with this string, so it matches here as well as
-        /// in the other check.
+        /// Matches the stock target, whose instances keep its prefab name with a "(Clone)" suffix.
         /// </summary>
         private static bool IsTwigDummy(Character character)
         {

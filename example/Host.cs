@@ -1,4 +1,4 @@
-// The start: does the host's part. It builds the game's world, loads the plug-in as BepInEx does, then
+// The example host. It builds the game's world, loads the plug-in as BepInEx does, then
 // takes the player's lines: chat, "hit N", "wait S", "remove" and "look", each followed by one frame.
 using System;
 using System.Collections.Generic;

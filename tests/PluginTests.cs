@@ -10,14 +10,14 @@ using Xunit;
 
 namespace RandomBullshit.Tests
 {
-    public sealed class JobTests
+    public sealed class PluginTests
     {
-        static JobTests()
+        static PluginTests()
         {
             Host.Start(new[] { "Ragnar", "Lagertha", "Bjorn", "Bjorn" });
         }
 
-        public JobTests()
+        public PluginTests()
         {
             foreach (Character dummy in Dummies())
             {
